@@ -409,7 +409,7 @@ public class AutoAddingDishService : IAutoAddingDishService
 
         // Обработка для фиксированных блюд
         foreach (var autoDish in OrdersHandler.AutoAddingDishes
-                     .Where(i => i.Type == AutoAddingDishTypes.FixedDish && i.Inside == isInsideOrderType))
+                     .Where(i => i.Type == AutoAddingDishTypes.ForOrder && i.Inside == isInsideOrderType))
         {
             // A fixed dish is added only when no item of that product is in the order. Deleted
             // items are included in this check, since orderItems is not filtered.
@@ -445,7 +445,7 @@ public class AutoAddingDishService : IAutoAddingDishService
         bool isInsideOrderType)
     {
         var scaleRules = autoAddingRules
-            .Where(r => r.Type == AutoAddingDishTypes.Category && r.Inside == isInsideOrderType)
+            .Where(r => r.Type == AutoAddingDishTypes.ForScale && r.Inside == isInsideOrderType)
             .ToList();
 
         // Items are grouped per product, so each product in a size group triggers the rule on its
@@ -494,7 +494,7 @@ public class AutoAddingDishService : IAutoAddingDishService
     {
         var dishRules = autoAddingRules
             .Where(r =>
-                r.Type == AutoAddingDishTypes.Dish &&
+                r.Type == AutoAddingDishTypes.ForDish &&
                 r.Inside == isInsideOrderType)
             .ToList();
 

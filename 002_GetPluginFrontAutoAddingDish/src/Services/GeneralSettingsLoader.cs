@@ -22,7 +22,7 @@ namespace Get.Plugin.Front.AutoAddingDish.Services
 
         private const string GeneralSettingsDataType = "GeneralSettingsData";
 
-        private const string ApiUrl = "https://plugin-storage.example/api/data/";
+        private static string ApiUrl => Properties.Settings.Default.ApiUrl;
 
         private readonly HttpClient _httpClient;
 
