@@ -4,7 +4,6 @@ using System;
 using System.Collections.Generic;
 using Resto.Front.Api.Data.Assortment;
 using Resto.Front.Api.Data.Orders;
-using Resto.Front.Api.Data.Organization;
 
 namespace Resto.Front.Api.Data.Assortment
 {
