@@ -213,10 +213,6 @@ namespace Resto.Front.Api.Editors
     /// </summary>
     public class SubmittedEntities
     {
-        private readonly HashSet<NewOrderProductItem> _submitted;
-
-        internal SubmittedEntities(IEnumerable<NewOrderProductItem> submitted) => _submitted = new HashSet<NewOrderProductItem>(submitted);
-
-        public IOrderProductItem Get(NewOrderProductItem added) => _submitted.Contains(added) ? added.Item : throw new KeyNotFoundException("The item was not submitted.");
+        public IOrderProductItem Get(NewOrderProductItem added) => added.Item;
     }
 }

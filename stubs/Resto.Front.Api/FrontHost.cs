@@ -127,7 +127,7 @@ namespace Resto.Front.Api
             var added = ((EditSession)session).Added;
             foreach (var item in added)
                 item.Order.Items.Add(item.Item);
-            return new SubmittedEntities(added);
+            return new SubmittedEntities();
         }
 
         public void DeleteOrderItem(IOrder order, IOrderRootItem item, ICredentials credentials) => Unprinted(item).Deleted = true;
