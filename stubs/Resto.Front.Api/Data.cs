@@ -120,6 +120,41 @@ namespace Resto.Front.Api.Data.Orders
         IReadOnlyList<IOrderRootItem> IOrder.Items => Items;
         IReadOnlyList<OrderGuest> IOrder.Guests => Guests;
         IReadOnlyDictionary<string, string> IOrder.ExternalData => ExternalData;
+        /// <summary>
+        /// Moves on with each change to the order.
+        /// </summary>
+        internal int Revision { get; set; }
+
+        /// <summary>
+        /// The live order behind one that the host handed out; one handed out before the last change is outdated.
+        /// </summary>
+        internal static Order Current(IOrder order)
+        {
+            if (order is not OrderView view)
+                return (Order)order;
+            return view.Revision == view.Live.Revision ? view.Live : throw new InvalidOperationException($"Order {view.Number} is outdated.");
+        }
+    }
+
+    /// <summary>
+    /// An order as GetOrderById hands it out, at the revision it had then.
+    /// </summary>
+    internal class OrderView : IOrder
+    {
+        public OrderView(Order live)
+        {
+            Live = live;
+            Revision = live.Revision;
+        }
+
+        public Order Live { get; }
+        public int Revision { get; }
+        public Guid Id => Live.Id;
+        public int Number => Live.Number;
+        public OrderType OrderType => Live.OrderType;
+        public IReadOnlyList<IOrderRootItem> Items => Live.Items;
+        public IReadOnlyList<OrderGuest> Guests => Live.Guests;
+        public IReadOnlyDictionary<string, string> ExternalData => Live.ExternalData;
     }
 
     public class DeliveryOrder : Order, IDeliveryOrder { }
@@ -192,7 +227,7 @@ namespace Resto.Front.Api.Editors
     /// </summary>
     public class NewOrderProductItem
     {
-        internal Order Order { get; set; }
+        internal IOrder Order { get; set; }
         internal OrderProductItem Item { get; set; }
     }
 
@@ -202,7 +237,7 @@ namespace Resto.Front.Api.Editors
 
         public NewOrderProductItem AddOrderProductItem(decimal amount, IProduct product, IOrder order, OrderGuest guest, IProductSize size, OrderItemCourse productItemCourse)
         {
-            var added = new NewOrderProductItem { Order = (Order)order, Item = new OrderProductItem { Product = product, Amount = amount, Size = size } };
+            var added = new NewOrderProductItem { Order = order, Item = new OrderProductItem { Product = product, Amount = amount, Size = size } };
             Added.Add(added);
             return added;
         }

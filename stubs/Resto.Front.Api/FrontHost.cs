@@ -82,6 +82,16 @@ namespace Resto.Front.Api
 
         private void Write(string kind, string text) => Out.WriteLine($"[{kind}] {text}");
 
+        /// <summary>
+        /// A change is refused through an order handed out before the order's last change.
+        /// </summary>
+        private static void Change(IOrder order, Action<Order> change)
+        {
+            var live = Order.Current(order);
+            change(live);
+            live.Revision++;
+        }
+
         private static OrderProductItem Unprinted(IOrderRootItem item)
         {
             var productItem = (OrderProductItem)item;
@@ -115,7 +125,7 @@ namespace Resto.Front.Api
         public string TryGetCustomData(string key) => CustomData.TryGetValue(key, out var value) ? value : null;
         public IEnumerable<OrderType> GetOrderTypes() => OrderTypes;
         public ICredentials GetDefaultCredentials() => _credentials;
-        public IOrder GetOrderById(Guid orderId) => Orders.First(o => o.Id == orderId);
+        public IOrder GetOrderById(Guid orderId) => new OrderView(Orders.First(o => o.Id == orderId));
         public IEnumerable<IProduct> GetActiveProducts() => Products;
         public IEnumerable<RemovalType> GetActiveRemovalTypes() => RemovalTypes;
         public IEnumerable<ProductScale> GetProductScales() => Scales;
@@ -126,21 +136,24 @@ namespace Resto.Front.Api
         {
             var added = ((EditSession)session).Added;
             foreach (var item in added)
-                item.Order.Items.Add(item.Item);
+                Change(item.Order, order => order.Items.Add(item.Item));
             return new SubmittedEntities();
         }
 
-        public void DeleteOrderItem(IOrder order, IOrderRootItem item, ICredentials credentials) => Unprinted(item).Deleted = true;
+        public void DeleteOrderItem(IOrder order, IOrderRootItem item, ICredentials credentials) => Change(order, _ => Unprinted(item).Deleted = true);
 
         public void DeletePrintedOrderItems(string reason, WriteoffOptions writeoffOptions, IOrder order, IEnumerable<IOrderRootItem> items, ICredentials credentials)
         {
-            foreach (OrderProductItem item in items)
-                item.Deleted = true;
+            Change(order, _ =>
+            {
+                foreach (OrderProductItem item in items)
+                    item.Deleted = true;
+            });
             Write("removal", $"order {order.Number}: {reason} ({writeoffOptions.RemovalType.Name})");
         }
 
-        public void ChangeOrderCookingItemAmount(decimal amount, IOrderProductItem item, IOrder order, ICredentials credentials) => Unprinted(item).Amount = amount;
+        public void ChangeOrderCookingItemAmount(decimal amount, IOrderProductItem item, IOrder order, ICredentials credentials) => Change(order, _ => Unprinted(item).Amount = amount);
 
-        public void AddOrderExternalData(string key, string value, bool visibleForUser, IOrder order, ICredentials credentials) => ((Order)order).ExternalData[key] = value;
+        public void AddOrderExternalData(string key, string value, bool visibleForUser, IOrder order, ICredentials credentials) => Change(order, live => live.ExternalData[key] = value);
     }
 }
