@@ -168,9 +168,10 @@ public class AutoAddingDishService : IAutoAddingDishService
                 // not only the cached amount. The cache then goes back to zero.
                 if (autoAddedItems.Any() && triggerCount == 0)
                 {
-                    order = PluginContext.Operations.GetOrderById(orderId);
                     foreach (var autoAddedItem in autoAddedItems)
                     {
+                        order = PluginContext.Operations.GetOrderById(orderId);
+
                         // Printed items cannot simply be deleted, so they go through a removal
                         // without write-off. Unprinted items are deleted directly.
                         if (autoAddedItem.PrintTime != null)
