@@ -124,16 +124,6 @@ namespace Resto.Front.Api.Data.Orders
         /// Moves on with each change to the order.
         /// </summary>
         internal int Revision { get; set; }
-
-        /// <summary>
-        /// The live order behind one that the host handed out; one handed out before the last change is outdated.
-        /// </summary>
-        internal static Order Current(IOrder order)
-        {
-            if (order is not OrderView view)
-                return (Order)order;
-            return view.Revision == view.Live.Revision ? view.Live : throw new InvalidOperationException($"Order {view.Number} is outdated.");
-        }
     }
 
     /// <summary>

@@ -1,6 +1,7 @@
 // Stand-in for the POS host, in memory: it keeps the assortment, order types, removal types,
 // orders, plugin settings and the plugins menu, raises the order notifications, and writes staff
-// messages and the log to Out, where a person sees them.
+// messages and the log to Out, where a person sees them. Like the host, it refuses a change made
+// through an order fetched before the order's last change.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -87,7 +88,9 @@ namespace Resto.Front.Api
         /// </summary>
         private static void Change(IOrder order, Action<Order> change)
         {
-            var live = Order.Current(order);
+            var live = order as Order ?? ((OrderView)order).Live;
+            if (order is OrderView view && view.Revision != live.Revision)
+                throw new InvalidOperationException($"Order {live.Number} is outdated.");
             change(live);
             live.Revision++;
         }
