@@ -3,8 +3,8 @@ using Get.Plugin.Front.AutoAddingDish.Interfaces;
 using Get.Plugin.Front.AutoAddingDish.Services;
 using Resto.Front.Api;
 using Resto.Front.Api.Attributes;
-using Resto.Front.Api.UI;
 using System;
+using System.Linq;
 using System.Reactive.Disposables;
 using System.Reflection;
 using System.Runtime.InteropServices;
@@ -54,7 +54,7 @@ namespace Get.Plugin.Front.AutoAddingDish
                 System.Threading.Thread.Sleep(5000); //необходимо подождать загрузку данных о плагине
 
                 // Проверяем, что автодобавляемые блюда были считаны правильно
-                if (OrdersHandler.AutoAddingDishes == null || !System.Linq.Enumerable.Any(OrdersHandler.AutoAddingDishes))
+                if (OrdersHandler.AutoAddingDishes == null || !OrdersHandler.AutoAddingDishes.Any())
                 {
                     PluginContext.Log.Warn("No auto adding dishes found in plugin storage!");
                     PluginContext.Operations.AddWarningMessage("Автодобавляемые блюда не найдены", "AutoAddingDishPlugin");

@@ -5,7 +5,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net.Http;
-using System.Runtime.Remoting.Contexts;
 using System.Threading.Tasks;
 
 using Resto.Front.Api.Data.Settings;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reactive.Disposables;
 using Get.AutoAddingDishData.DTOs;
-using Newtonsoft.Json;
 using Resto.Front.Api;
 using Get.Plugin.Front.AutoAddingDish.Interfaces;
 using Get.Plugin.Front.AutoAddingDish.Core;

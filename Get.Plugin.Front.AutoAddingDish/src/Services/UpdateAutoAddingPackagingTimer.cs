@@ -1,3 +1,4 @@
+using Get.Plugin.Front.AutoAddingDish.Core;
 using Get.Plugin.Front.AutoAddingDish.Interfaces;
 using Resto.Front.Api;
 using System;
@@ -61,7 +62,7 @@ namespace Get.Plugin.Front.AutoAddingDish.Services
             try
             {
                 _logger.Info("Trying to update auto adding dishes..");
-                await Core.DependencyInjectionContainer.ResolveService<Services.GeneralSettingsLoader>().LoadSettingsAsync();
+                await DependencyInjectionContainer.ResolveService<GeneralSettingsLoader>().LoadSettingsAsync();
             }
             catch (Exception ex)
             {
