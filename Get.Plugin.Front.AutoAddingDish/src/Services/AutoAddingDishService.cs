@@ -87,12 +87,12 @@ public class AutoAddingDishService : IAutoAddingDishService
                 i.AutoAddDishId == autoAddingDishRule.AddingDishId &&
                 autoAddingDishRule.AddingDishSizeId == i.AutoAddDishSizeId);
 
-            // ✅ Case 1: first time (not cached yet)
+            // Case 1: first time (not cached yet)
             if (cachedInfo == null)
             {
                 if (triggerCount > 0 && amount > 0)
                 {
-                    var t = AddAutoAddingDish(
+                    var addedItemId = AddAutoAddingDish(
                         operationService,
                         orderId,
                         product,
@@ -103,15 +103,14 @@ public class AutoAddingDishService : IAutoAddingDishService
                     // Guid.Empty means nothing was added, because the size was not found or the
                     // product is a template. In that case nothing is cached, so the next run tries
                     // again.
-                    if (t != Guid.Empty)
+                    if (addedItemId != Guid.Empty)
                     {
                         order = PluginContext.Operations.GetOrderById(orderId);
-                        var dishId = autoAddingDishRule.AddingDishId;
                         // AmountItem stores the trigger count the amount was based on. Later runs
                         // compare against it to decide whether to add or remove.
                         cacheList.Add(new AutoAddedDishInfo
                         {
-                            AutoAddDishId = dishId,
+                            AutoAddDishId = autoAddingDishRule.AddingDishId,
                             AutoAddDishAmount = Math.Max(0, amount),
                             AmountItem = triggerCount,
                             AutoAddDishSizeId = autoAddingDishRule.AddingDishSizeId
@@ -121,7 +120,7 @@ public class AutoAddingDishService : IAutoAddingDishService
                 return;
             }
 
-            // ✅ Case 1.5: Если triggerCount не менялся, но amountItems уменьшилось - возможно пользователь вручную удалил добавленное блюдо
+            // Case 1.5: Если triggerCount не менялся, но amountItems уменьшилось - возможно пользователь вручную удалил добавленное блюдо
             if (triggerCount == cachedInfo.AmountItem && amountItems < cachedInfo.AutoAddDishAmount)
             {
                 // Пользователь вручную удалил блюдо, обновляем кэш
@@ -138,7 +137,7 @@ public class AutoAddingDishService : IAutoAddingDishService
                               i.Size.Id == autoAddingDishRule.AddingDishSizeId)))
                 .ToList();
 
-            // ✅ Case 2: Trigger count increased
+            // Case 2: Trigger count increased
             if (amount > cachedInfo.AutoAddDishAmount && triggerCount > cachedInfo.AmountItem)
             {
                 // Only the difference is added. With 2 cached triggers, 5 current triggers and
@@ -161,7 +160,7 @@ public class AutoAddingDishService : IAutoAddingDishService
                 cachedInfo.AmountItem = triggerCount;
                 _logger.Info($"Increased {product.Name} by + {amountToAdd}, New amount={cachedInfo.AutoAddDishAmount}");
             }
-            // ✅ Case 3: Trigger count decreased (can be 0)
+            // Case 3: Trigger count decreased (can be 0)
             else if (triggerCount < cachedInfo.AmountItem)
             {
                 // When no trigger is left, every matching live item of the added dish is removed,
@@ -419,7 +418,7 @@ public class AutoAddingDishService : IAutoAddingDishService
                 var product = allProducts.FirstOrDefault(x => x.Id == autoDish.AddingDishId);
                 if (product != null)
                 {
-                    AddAutoAddingDish(operationService, orderId, product! ,
+                    AddAutoAddingDish(operationService, orderId, product,
                         autoDish.AddingDishSizeId,
                         autoDish.Amount, autoDish.Type);
                 }
@@ -582,9 +581,9 @@ public class AutoAddingDishService : IAutoAddingDishService
         {
             order = PluginContext.Operations.GetOrderById(orderId);
             // The item goes to the first guest, and this throws if the order has no guests.
-            var showcaseProductItemStub = session.AddOrderProductItem(amount, product, order, order.Guests.First(),
+            var addedItemStub = session.AddOrderProductItem(amount, product, order, order.Guests.First(),
                 size, productItemCourse: OrderItemCourse.Undefined);
-            itemId = operationService.SubmitChanges(session, _credentials).Get(showcaseProductItemStub).Id;
+            itemId = operationService.SubmitChanges(session, _credentials).Get(addedItemStub).Id;
             _logger.Info(
                 $"Added auto adding dish [{autoAddingDishType}]: {product.Name}('{product.Id}') of count {amount} to order number: {order.Number} id: {order.Id}");
         }
