@@ -72,7 +72,7 @@ namespace Get.Plugin.Front.AutoAddingDish.Services
             _subscriptions = disposables;
         }
 
-        private void HandleAutomaticDishesIfNeeded(IOrder order, IOperationService os)
+        private void HandleAutomaticDishesIfNeeded(IOrder order, IOperationService operationService)
         {
             try
             {
@@ -110,7 +110,7 @@ namespace Get.Plugin.Front.AutoAddingDish.Services
                         order.Items
                             .Where(i => !i.Deleted).OfType<IOrderProductItem>().ToList(),
                         order.Id,
-                        os);
+                        operationService);
                 }
             }
             catch (Exception ex)
@@ -125,15 +125,15 @@ namespace Get.Plugin.Front.AutoAddingDish.Services
         /// successful load.
         /// </summary>
         public static List<AutoAddingDishItem> AutoAddingDishes;
-        private void OnUpdateAutoAddingDishButtonPressed((IViewManager, IReceiptPrinter) contex)
+        private void OnUpdateAutoAddingDishButtonPressed((IViewManager, IReceiptPrinter) context)
         {
             try
             {
                 // Blocks the UI thread until the load finishes. The result is true only when the
                 // load succeeded.
-                var pluginSettings = DependencyInjectionContainer.ResolveService<GeneralSettingsLoader>().LoadSettingsAsync().Result;
+                var settingsLoaded = DependencyInjectionContainer.ResolveService<GeneralSettingsLoader>().LoadSettingsAsync().Result;
 
-                if (pluginSettings)
+                if (settingsLoaded)
                 {
                     PluginContext.Operations.AddNotificationMessage("Список автодобавляемых блюд успешно обновлен", "AutoAddingDishPlugin");
                 }
