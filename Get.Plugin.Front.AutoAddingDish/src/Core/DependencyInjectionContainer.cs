@@ -35,7 +35,7 @@ namespace Get.Plugin.Front.AutoAddingDish.Core
             {
                 // Fails fast before Initialize and after Dispose, instead of returning null
                 // services.
-                throw new InvalidOperationException("DI container has not been initialized. Call DIContainer.Initialize before using it.");
+                throw new InvalidOperationException("DI container has not been initialized. Call DependencyInjectionContainer.Initialize before using it.");
             }
 
             // GetService returns null, not an exception, for types that are not registered.
