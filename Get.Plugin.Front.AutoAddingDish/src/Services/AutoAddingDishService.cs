@@ -555,7 +555,7 @@ public class AutoAddingDishService : IAutoAddingDishService
         var order = PluginContext.Operations.GetOrderById(orderId);
         IEditSession session = operationService.CreateEditSession();
         var itemId = Guid.Empty;
-        IProductSize? size = null;
+        IProductSize size = null;
         // A size is required only when the scale has more than one size. With a single size, size
         // stays null.
         if (product.Scale != null)
